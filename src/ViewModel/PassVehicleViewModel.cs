@@ -1,7 +1,7 @@
 namespace JALLATIX.CU.CheckPoint.ViewModel
 {
     using JALLATIX.CU.CheckPoint.UI;
-    using JALLATIX.CU.CheckPoint.UI.PassVehicleExport;
+    using static JALLATIX.CU.CheckPoint.UI.PassVehicleExport;
     using JALLATIX.CU.CheckPointBusiness;
     using JALLATIX.CU.Common.UI;
     using JALLATIX.CU.Common.Utils;

@@ -23,6 +23,7 @@ using JALLATIX.EIVS.CoreService.WcfExtension;
 
 using System.Timers;
 using Timer = System.Timers.Timer;
+using ICommand = System.Windows.Input.ICommand;
 using ICSharpCode.Core;
 
 namespace JALLATIX.CU.CheckPoint.ViewModel

@@ -5,6 +5,7 @@ using JALLATIX.CU.Common.ViewModel;
 using JALLATIX.CU.Entity.DTO;
 using System.IO;
 using ICSharpCode.Core;
+using ICommand = System.Windows.Input.ICommand;
 using JALLATIX.CU.CheckPointBusiness;
 using JALLATIX.CU.Entity.Enums.User;
 using JALLATIX.EIVS.CoreService;
