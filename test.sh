@@ -3,6 +3,7 @@
 # and ends with the line "N passed, N failed".
 set -uo pipefail
 cd "$(dirname "$0")"
+dotnet build example/CheckPoint.Example.csproj -nologo -v q || exit 1
 dotnet build tests/CheckPoint.Tests/CheckPoint.Tests.csproj -nologo -v q || exit 1
 runner=$(find "$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net472" -name xunit.console.exe)
 out=$(mktemp)

@@ -12,7 +12,7 @@ namespace JALLATIX.CU.CheckPoint.UI
     /// </summary>
     public partial class CtrlCheckPointMain : LeftRightMasterControl
     {
-        private CheckPointViewModel mainViewModel;
+        private CheckPointViewModel mainViewModel = new CheckPointViewModel();
         private CtrlPassVehicleRight passVehicleRight;
 
         public CheckPointViewModel MainViewModel

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using JALLATIX.EIVS.CoreService.Services;
+using Xunit;
+
+namespace CheckPoint.Tests
+{
+    public class LanguageTests
+    {
+        /// <summary>
+        /// Every key that the plug-in's code and markup look up, the way it names them.
+        /// </summary>
+        private static readonly Regex[] KeyUses =
+        {
+            new Regex("\"([\\w.]+)\"\\.FindResource\\(\\)"),
+            new Regex("(?:FindResource|FindLanguageResource)\\(\"([\\w.]+)\"\\)"),
+            new Regex("(?:TabName|TitleText|AttachDesc) = \"(\\w+)\""),
+            new Regex("RangeValidation\\([^\"]*\"(\\w+)\""),
+            new Regex("\\{DynamicResource ([\\w.]+)\\}")
+        };
+
+        [Fact]
+        public void TheLanguageFilesHoldEveryKeyTheCodeLooksUp()
+        {
+            ResourcesService.MergeLanguageByAddInNames("CUCheckPoint", false);
+            ResourcesService.MergeLanguageByAddInNames("CUBackupManagement", false);
+            var src = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(src.FullName, "src", "Language")))
+            {
+                src = src.Parent;
+            }
+            var keys = Directory.GetFiles(Path.Combine(src.FullName, "src"), "*.*", SearchOption.AllDirectories)
+                .Where(f => f.EndsWith(".cs") || f.EndsWith(".xaml"))
+                .SelectMany(f => KeyUses.SelectMany(r => r.Matches(File.ReadAllText(f)).Cast<Match>()))
+                .Select(m => m.Groups[1].Value).Concat(new[] { "999119250" }).Distinct().ToList();
+
+            Assert.Contains("ExportPassVehicleHeaders", keys);
+            Assert.Empty(keys.Where(k => ResourcesService.FindLanguageResource(k) == k));
+        }
+    }
+}
