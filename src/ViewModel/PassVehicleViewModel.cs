@@ -1400,10 +1400,9 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             LogService.InfoFormatted("LoadOneDayPassVehicle : fromTime is {0}, toTime is {1}", fromTimeField.Value, toTimeField.Value);
             string excelName = Path.GetFileNameWithoutExtension(fileName);
             string filePath = Path.GetDirectoryName(fileName);
-            // Every day slice builds its own folder name from the current second. Two slices
-            // finishing within the same second map to the same folder, and CreateFile deletes that
-            // folder before reusing it.
-            string picFilePath = filePath + "\\" + excelName + DateTime.Now.ToString("yyyyMMddHHmmss");
+            // Every day slice gets its own folder, named from the slice's start time, so the
+            // slices of one export never share a folder.
+            string picFilePath = filePath + "\\" + excelName + fromTime.ToString("yyyyMMddHHmmss");
             string excelBasePath = picFilePath + "\\" + excelName;
             string tempExcelFilePath = excelBasePath + "_1.temp";
             string excelPath = excelBasePath + "_1.csv";
@@ -1584,9 +1583,9 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                 var realChannelList = channelList.Where(n => n.ChannelType == ChannelTypeEnum.Dev).ToList();
                 if (realChannelList == null || realChannelList.Count() <= 0)
                 {
-                    // A vehicle with no device channel ends the loop, so any selected vehicles
-                    // after it are not searched either.
-                    break;
+                    // A vehicle with no device channel is skipped; the vehicles after it are
+                    // still searched.
+                    continue;
                 }
 
                 ReplaySearchEntity replaySearch = new ReplaySearchEntity()

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using ICSharpCode.Core;
 using JALLATIX.EIVS.CoreService.Services;
 using JALLATIX.EIVS.Framework.Gui.Interface;
 
@@ -44,6 +45,7 @@ namespace JALLATIX.EIVS.Framework
         public Desktop(Window mainWindow)
         {
             mainWindow.Content = tabs;
+            AddInTree.Register("/Workspace/ViewContents/ReplayVideoViewContent", typeof(ReplayVideoCommand));
         }
 
         public IEnumerable<ViewContentBase> ViewContentCollection

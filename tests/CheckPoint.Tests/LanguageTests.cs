@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using JALLATIX.EIVS.CoreService.Services;
+using System.Xml.Linq;
 using Xunit;
 
 namespace CheckPoint.Tests
@@ -24,8 +24,10 @@ namespace CheckPoint.Tests
         [Fact]
         public void TheLanguageFilesHoldEveryKeyTheCodeLooksUp()
         {
-            ResourcesService.MergeLanguageByAddInNames("CUCheckPoint", false);
-            ResourcesService.MergeLanguageByAddInNames("CUBackupManagement", false);
+            XNamespace xaml = "http://schemas.microsoft.com/winfx/2006/xaml";
+            var shipped = new[] { "CUCheckPoint", "CUBackupManagement" }
+                .SelectMany(name => XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language", name + ".xaml")).Root.Elements())
+                .Select(e => (string)e.Attribute(xaml + "Key")).ToList();
             var src = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(src.FullName, "src", "Language")))
             {
@@ -37,7 +39,7 @@ namespace CheckPoint.Tests
                 .Select(m => m.Groups[1].Value).Concat(new[] { "999119250" }).Distinct().ToList();
 
             Assert.Contains("ExportPassVehicleHeaders", keys);
-            Assert.Empty(keys.Where(k => ResourcesService.FindLanguageResource(k) == k));
+            Assert.Empty(keys.Except(shipped));
         }
     }
 }
