@@ -607,6 +607,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             statuses.AddRange(new List<ReplayStatusType>
 			                          	{
 			                          		ReplayStatusType.Forward,
+			                          		ReplayStatusType.Backward,
 			                          		ReplayStatusType.Stop,
 			                          		ReplayStatusType.Push,
 			                          		ReplayStatusType.AsynchronousPush,
@@ -621,7 +622,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
 			                          		ReplayStatusType.Stop,
 			                          		ReplayStatusType.Push,
 			                          		ReplayStatusType.AsynchronousPush,
-			                          		ReplayStatusType.Backward
+			                          		ReplayStatusType.Forward
 			                          	});
             playBackwardMask = CreateStatusMask(statuses);
             statuses.Clear();

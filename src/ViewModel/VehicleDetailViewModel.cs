@@ -28,6 +28,9 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
 
 		// 车辆经过信息业务类
 		private PassVehicleBusiness passVehicleBusiness;
+
+		// 域编码
+		private string domainCode;
 		#endregion
 
 		#region Properties
@@ -101,12 +104,15 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
 		public void SetVehicleDetailInfo(VehicleListEntity vehicleInfo, DomainEntity domain)
 		{ 
 			VehicleInfo = vehicleInfo;
-			string domainCode = domain.DomainCode;
+			domainCode = domain.DomainCode;
 			SetSelectVehiclePicture(vehicleInfo, domainCode);
 		}
 
 		// 播放录像
-		private void PlayMovies() {}
+		private void PlayMovies()
+		{
+			new RecordSearchViewModel(VehicleInfo, domainCode).RunSearch();
+		}
 
 		// 广播直播
 		private void BroadcastLive() { }
