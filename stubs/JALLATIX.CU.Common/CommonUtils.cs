@@ -83,15 +83,34 @@ namespace JALLATIX.CU.Common.Utils
     }
 
     /// <summary>
-    /// Runs work in the background while the element is disabled and shows a wait cursor.
+    /// Disables the element and shows a wait cursor while work runs.
     /// </summary>
     public static class LoadingUtils
     {
+        /// <summary>
+        /// Runs the work on the element's thread once the wait state is shown.
+        /// </summary>
         public static void ShowLoadingAdornerAuto(FrameworkElement element, Action work)
         {
-            ShowLoadingAdornerAuto(element, () => { work(); return true; }, null);
+            ShowLoadingAdornerManual(element, true);
+            element.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                try
+                {
+                    work();
+                }
+                catch (Exception ex)
+                {
+                    LogService.Error(ex);
+                }
+                ShowLoadingAdornerManual(element, false);
+            }), DispatcherPriority.Background);
         }
 
+        /// <summary>
+        /// Runs the work in the background, then the callback on the application's thread when
+        /// the work returns true.
+        /// </summary>
         public static void ShowLoadingAdornerAuto(FrameworkElement element, Func<bool> work, Action callback)
         {
             ShowLoadingAdornerManual(element, true);
