@@ -407,31 +407,11 @@ namespace JALLATIX.CU.Common.ViewModel
         }
     }
 
-    public class DelegateCommand : ICommand
+    public class DelegateCommand : DelegateCommand<object>
     {
-        private readonly Action execute;
-        private readonly Func<object, bool> canExecute;
-
         public DelegateCommand(Action execute, Func<object, bool> canExecute = null)
+            : base(parameter => execute(), canExecute)
         {
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute == null || canExecute(parameter);
-        }
-
-        public void Execute(object parameter)
-        {
-            execute();
         }
     }
 

@@ -57,6 +57,18 @@ namespace CheckPoint.Tests
         }
 
         [Fact]
+        public void ClearingTheSelectionDisablesTheRightPaneAndCopy()
+        {
+            Select("cam1#d1");
+
+            tree.Tree.SelectedItem = null;
+
+            Assert.False(right.InfoGridIsEnabled);
+            Assert.Equal(365, right.MetadataTTL);
+            Assert.False(left.CopyBackupInfo.CanExecute(null));
+        }
+
+        [Fact]
         public void ACameraWithoutSettingShowsTheDefaults()
         {
             Select("cam2#d1");
@@ -110,6 +122,21 @@ namespace CheckPoint.Tests
             Assert.Null(MetadataBusinessStored("cam2#d1"));
             Assert.True(right.IsViewModelModified);
             Assert.NotNull(right["MetadataTTL"]);
+        }
+
+        [Fact]
+        public void SaveReportsAServerErrorAndKeepsTheEdit()
+        {
+            Select("cam2#d1");
+            PlatformServer.Store.Cameras.RemoveAll(c => c.CameraCode == "cam2#d1");
+            right.MetadataTTL = 90;
+            right.MetadataTTLChanged();
+
+            right.SaveBackupInfo.Execute(null);
+
+            Assert.Contains("cam2#d1", MessageBoxDialog.LastMessage);
+            Assert.True(right.IsViewModelModified);
+            Assert.Null(MetadataBusinessStored("cam2#d1"));
         }
 
         [Fact]
