@@ -590,7 +590,6 @@ namespace JALLATIX.CU.CommonBusiness.MediaPlayer
     /// </summary>
     public class ReplayPlayer
     {
-        private readonly List<object> ocxMessageHandlers = new List<object>();
         private UIElement ocxElement;
 
         public bool RefreshActivePaneToolbar { get; set; }
@@ -609,7 +608,6 @@ namespace JALLATIX.CU.CommonBusiness.MediaPlayer
 
         public void AddOcxMessageHandle(object handler)
         {
-            ocxMessageHandlers.Add(handler);
         }
 
         public void StartActionLocus(uint wndId)
