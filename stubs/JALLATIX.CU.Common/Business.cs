@@ -27,7 +27,7 @@ namespace JALLATIX.CU.CheckPointBusiness
             {
                 matches = PlatformServer.Store.Vehicles
                     .Where(v => pageInfo.QueryCondition == null || pageInfo.QueryCondition.QueryFieldList.All(f => Matches(v, f)))
-                    .OrderByDescending(v => v.SnapTime, StringComparer.Ordinal).ToList();
+                    .OrderByDescending(v => v.SnapTime, StringComparer.Ordinal).ToList<VehicleListEntity>();
             }
             var skip = (int)Math.Max(pageInfo.FromIndex, 1) - 1;
             return new VehicleInfoResultEntity
@@ -84,10 +84,11 @@ namespace JALLATIX.CU.CheckPointBusiness
         }
 
         /// <summary>
-        /// Times bound SnapTime and speeds bound VehicleSpeed; a field that names a member of the
-        /// vehicle matches it (Like: contains); other fields match every vehicle.
+        /// Times bound SnapTime and speeds bound VehicleSpeed; SnapPlace is the toll gate name; a
+        /// field that names a member of the vehicle matches it (Like: contains); other fields
+        /// match every vehicle.
         /// </summary>
-        private static bool Matches(VehicleListEntity vehicle, QueryField field)
+        private static bool Matches(ServerVehicle vehicle, QueryField field)
         {
             var snapTime = (vehicle.SnapTime ?? string.Empty).PadRight(14).Substring(0, 14);
             switch (field.Field)
@@ -101,7 +102,7 @@ namespace JALLATIX.CU.CheckPointBusiness
                 case "VehicleSpeedMax":
                     return ConvertHelper.ToInt(vehicle.VehicleSpeed) <= ConvertHelper.ToInt(field.Value);
             }
-            var member = typeof(VehicleListEntity).GetProperty(field.Field);
+            var member = typeof(ServerVehicle).GetProperty(field.Field == "SnapPlace" ? "TollGateName" : field.Field);
             if (member == null)
             {
                 return true;

@@ -195,6 +195,7 @@ namespace JALLATIX.CU.Common.UI
     {
         public static readonly DependencyProperty CurrentPageProperty = DependencyProperty.Register("CurrentPage", typeof(uint), typeof(CtrlPagerSimplify), new PropertyMetadata(0u, Refresh));
         public static readonly DependencyProperty TotalPageProperty = DependencyProperty.Register("TotalPage", typeof(uint), typeof(CtrlPagerSimplify), new PropertyMetadata(0u, Refresh));
+        public static readonly DependencyProperty TotalItemProperty = DependencyProperty.Register("TotalItem", typeof(uint), typeof(CtrlPagerSimplify), new PropertyMetadata(0u, Refresh));
 
         private readonly TextBlock pageText = new TextBlock { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 8, 0) };
 
@@ -224,6 +225,12 @@ namespace JALLATIX.CU.Common.UI
             set { SetValue(TotalPageProperty, value); }
         }
 
+        public uint TotalItem
+        {
+            get { return (uint)GetValue(TotalItemProperty); }
+            set { SetValue(TotalItemProperty, value); }
+        }
+
         private Button PageButton(string text, Func<uint> page)
         {
             var button = new Button { Content = text, MinWidth = 28 };
@@ -241,7 +248,7 @@ namespace JALLATIX.CU.Common.UI
         private static void Refresh(DependencyObject pager, DependencyPropertyChangedEventArgs e)
         {
             var control = (CtrlPagerSimplify)pager;
-            control.pageText.Text = string.Format("{0} / {1}", control.CurrentPage, control.TotalPage);
+            control.pageText.Text = string.Format("{0} / {1} ({2})", control.CurrentPage, control.TotalPage, control.TotalItem);
         }
     }
 

@@ -317,21 +317,23 @@ namespace JALLATIX.CU.Entity.Enums
 
 namespace JALLATIX.CU.Entity.Enums.CheckPoint
 {
-    public enum IllegalTypeEnum { Default }
+    // Default sends no condition; the others are valued as the pass-vehicle search converts them
+    // to the codes that the server stores.
+    public enum IllegalTypeEnum { Default, Speeding, RedLight, WrongWay }
 
-    public enum PlateTypeEnum { Default }
+    public enum PlateTypeEnum { Other = -1, Default, Small, Large }
 
-    public enum VehicleColorEnum { Default }
+    public enum VehicleColorEnum { Default, White = 2, Black, Red }
 
-    public enum VehicleTypeEnum { Default }
+    public enum VehicleTypeEnum { Default, Car, Truck, Bus }
 
-    public enum PlateColorEnum { Default }
+    public enum PlateColorEnum { Default, Blue = 2, Yellow, White }
 
-    public enum VehicleStatusEnum { Default }
+    public enum VehicleStatusEnum { Default, Unhandled, Handled }
 
-    public enum DirectionTypeEnum { Default }
+    public enum DirectionTypeEnum { Default, Inbound, Outbound }
 
-    public enum PicAttrEnum { Default }
+    public enum PicAttrEnum { Default, WithPlate, WithoutPlate }
 }
 
 namespace JALLATIX.CU.Entity.Enums.User

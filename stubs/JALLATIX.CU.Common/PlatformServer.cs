@@ -35,7 +35,7 @@ namespace JALLATIX.EIVS.Server
         {
             Domains = new List<DomainEntity>();
             Cameras = new List<ServerCamera>();
-            Vehicles = new List<VehicleListEntity>();
+            Vehicles = new List<ServerVehicle>();
             Recordings = new List<RecordDataInfoEntity>();
             BackupSettings = new List<MetadataInfoEntity>();
             Pictures = new List<ServerPicture>();
@@ -44,7 +44,7 @@ namespace JALLATIX.EIVS.Server
 
         public List<DomainEntity> Domains { get; set; }
         public List<ServerCamera> Cameras { get; set; }
-        public List<VehicleListEntity> Vehicles { get; set; }
+        public List<ServerVehicle> Vehicles { get; set; }
         public List<RecordDataInfoEntity> Recordings { get; set; }
         public List<MetadataInfoEntity> BackupSettings { get; set; }
         public List<ServerPicture> Pictures { get; set; }
@@ -63,6 +63,19 @@ namespace JALLATIX.EIVS.Server
         public int IMGType { get; set; }
         public bool IsExDomain { get; set; }
         public string IsShadowDev { get; set; }
+    }
+
+    /// <summary>
+    /// A pass vehicle with what the server keeps beside the client's entity; the codes are those
+    /// that the pass-vehicle search sends.
+    /// </summary>
+    public class ServerVehicle : VehicleListEntity
+    {
+        public string LaneChannel { get; set; }
+        public string Direction { get; set; }
+        public string HandleFlage { get; set; }
+        public string CustomIllegalType { get; set; }
+        public string DomainCode { get; set; }
     }
 
     public class ServerPicture
