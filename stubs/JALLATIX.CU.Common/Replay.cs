@@ -151,7 +151,8 @@ namespace JALLATIX.CU.Common.ViewModel
         }
 
         /// <summary>
-        /// Puts the group into the first free panel and returns its index; -1 when none is free.
+        /// Puts the group and its search window into the first free panel and returns its index;
+        /// -1 when none is free.
         /// </summary>
         public int AddRecordIntoPanel(RecordGroupByEntity group, ObservableCollection<RecordInfo> records, ReplaySearchEntity search)
         {
@@ -163,7 +164,7 @@ namespace JALLATIX.CU.Common.ViewModel
                 {
                     return -1;
                 }
-                panel.Load(group, records);
+                panel.Load(group, records, search);
             }
             if (RecordsChangedEvent != null)
             {
@@ -311,6 +312,7 @@ namespace JALLATIX.CU.Common.ViewModel
     public class RecordInfoManager : NotifyObject
     {
         private readonly ReplayTimeLine timeLine;
+        private ReplaySearchEntity search;
 
         internal RecordInfoManager(int wndId, ReplayTimeLine timeLine)
         {
@@ -393,8 +395,8 @@ namespace JALLATIX.CU.Common.ViewModel
         }
 
         /// <summary>
-        /// Plays from the current time, or from the first (forward) or last (backward) record
-        /// when stopped.
+        /// Plays from the current time, or from the search window's start (forward) or end
+        /// (backward) when stopped; a resume goes on in the last direction.
         /// </summary>
         public void Play(ReplayDirectionType direction, bool isResume = false)
         {
@@ -402,9 +404,13 @@ namespace JALLATIX.CU.Common.ViewModel
             {
                 return;
             }
+            if (isResume)
+            {
+                direction = PlayInfo.Direction;
+            }
             if (PlayInfo.Status == ReplayStatusType.Stop)
             {
-                PlayInfo.PlayTime = direction == ReplayDirectionType.Forward ? RecordInfos.Min(r => r.RealStartTime) : RecordInfos.Max(r => r.RealEndTime);
+                PlayInfo.PlayTime = WindowTime(direction == ReplayDirectionType.Backward);
             }
             PlayInfo.Direction = direction;
             PlayInfo.Status = direction == ReplayDirectionType.Forward ? ReplayStatusType.Play : ReplayStatusType.Backward;
@@ -415,9 +421,12 @@ namespace JALLATIX.CU.Common.ViewModel
             }
         }
 
+        /// <summary>
+        /// Holds the picture: the paused state that Resume goes on from.
+        /// </summary>
         public void Pause()
         {
-            PlayInfo.Status = ReplayStatusType.Pause;
+            PlayInfo.Status = ReplayStatusType.Push;
             Refresh();
         }
 
@@ -460,8 +469,9 @@ namespace JALLATIX.CU.Common.ViewModel
         {
         }
 
-        internal void Load(RecordGroupByEntity group, IEnumerable<RecordInfo> records)
+        internal void Load(RecordGroupByEntity group, IEnumerable<RecordInfo> records, ReplaySearchEntity search)
         {
+            this.search = search;
             CameraCode = group.CameraCode;
             CameraName = group.CameraName;
             IsShadowDev = group.IsShadowDev;
@@ -471,7 +481,22 @@ namespace JALLATIX.CU.Common.ViewModel
             {
                 RecordInfos.Add(record);
             }
+            if (RecordInfos.Count > 0)
+            {
+                PlayInfo.PlayTime = WindowTime(false);
+            }
             Refresh();
+        }
+
+        /// <summary>
+        /// The start (or end) of the search window, kept inside the records.
+        /// </summary>
+        private DateTime WindowTime(bool end)
+        {
+            var first = RecordInfos.Min(r => r.RealStartTime);
+            var last = RecordInfos.Max(r => r.RealEndTime);
+            var time = search == null ? (end ? last : first) : (end ? search.ToTimeUtc : search.FromTimeUtc);
+            return time < first ? first : (time > last ? last : time);
         }
 
         internal void Refresh()
