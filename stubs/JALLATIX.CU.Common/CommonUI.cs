@@ -1,22 +1,54 @@
 // Stand-in for the client's UI library, control part (JALLATIX.CU.Common.UI): base controls and windows, the tab host, camera tree, pager, timeline and batch result window.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
+using System.Windows.Media;
+using JALLATIX.CU.Common.Utils;
 using JALLATIX.CU.Common.ViewModel;
 using JALLATIX.EIVS.CoreService.Services;
 
 namespace JALLATIX.CU.Common.UI
 {
     /// <summary>
-    /// A control that offers the language strings to its markup as resources.
+    /// A control that offers the language strings to its markup as resources, and validates for
+    /// the view model that it shows.
     /// </summary>
-    public class BaseUserControl : UserControl
+    public class BaseUserControl : UserControl, IValidateView
     {
         public BaseUserControl()
         {
             AddLanguage(Resources);
+            DataContextChanged += (sender, e) =>
+            {
+                var viewModel = e.NewValue as IVSViewModelBase;
+                if (viewModel != null)
+                {
+                    viewModel.IValidateView = this;
+                }
+            };
+        }
+
+        /// <summary>
+        /// True when a bound element of the control has an error (a failed conversion too) or the
+        /// view model breaks a rule; the first message is shown when asked.
+        /// </summary>
+        public bool GetValidationErrors(bool showMessage)
+        {
+            var error = Descendants(this).Where(Validation.GetHasError).Select(e => Convert.ToString(Validation.GetErrors(e)[0].ErrorContent)).FirstOrDefault();
+            if (error == null)
+            {
+                var viewModel = DataContext as IVSViewModelBase;
+                return viewModel != null && viewModel.GetValidationErrors(showMessage);
+            }
+            if (showMessage)
+            {
+                MessageBoxDialog.ShowWarning(error);
+            }
+            return true;
         }
 
         internal static void AddLanguage(ResourceDictionary resources)
@@ -24,6 +56,19 @@ namespace JALLATIX.CU.Common.UI
             foreach (var pair in ResourcesService.Strings)
             {
                 resources[pair.Key] = pair.Value;
+            }
+        }
+
+        private static IEnumerable<DependencyObject> Descendants(DependencyObject parent)
+        {
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                yield return child;
+                foreach (var descendant in Descendants(child))
+                {
+                    yield return descendant;
+                }
             }
         }
 

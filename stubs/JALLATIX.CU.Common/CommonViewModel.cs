@@ -64,10 +64,13 @@ namespace JALLATIX.CU.Common.ViewModel
     }
 
     /// <summary>
-    /// Base of the views' models; validates the properties that carry a RangeValidation.
+    /// Base of the views' models; validates the properties that carry a RangeValidation, and is
+    /// its own IValidateView until a view takes that part.
     /// </summary>
     public class IVSViewModelBase : NotifyObject, IValidateView, IDataErrorInfo
     {
+        private IValidateView view;
+
         public bool IsViewModelModified
         {
             get { return Get(() => IsViewModelModified); }
@@ -76,7 +79,8 @@ namespace JALLATIX.CU.Common.ViewModel
 
         public IValidateView IValidateView
         {
-            get { return this; }
+            get { return view ?? this; }
+            internal set { view = value; }
         }
 
         public string Error
