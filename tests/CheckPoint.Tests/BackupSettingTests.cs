@@ -71,6 +71,7 @@ namespace CheckPoint.Tests
         [Fact]
         public void ACameraWithoutSettingShowsTheDefaults()
         {
+            Select("cam1#d1");
             Select("cam2#d1");
 
             Assert.Equal(365, right.MetadataTTL);

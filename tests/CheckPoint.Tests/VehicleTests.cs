@@ -45,11 +45,15 @@ namespace CheckPoint.Tests
         [Fact]
         public void DetailWithoutScenePictureShowsNoImage()
         {
+            PlatformServer.Store = new ServerStore();
+            PlatformServer.Store.Pictures.Add(new ServerPicture { FileId = "p1", Data = Picture });
             var detail = new VehicleDetailViewModel();
+            detail.SetVehicleDetailInfo(Vehicle("p1"), new DomainEntity { DomainCode = "d1" });
 
             detail.SetVehicleDetailInfo(Vehicle(null), new DomainEntity { DomainCode = "d1" });
 
             Assert.Null(detail.ImageUri);
+            detail.CleanUp();
         }
     }
 }
