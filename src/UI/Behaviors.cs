@@ -64,9 +64,10 @@ namespace JALLATIX.CU.CheckPoint.UI
             {
 
                 // Moving from one command to another calls this again with a non-null value, so
-                // the handler is added a second time.
+                // the handler is removed first and never added a second time.
                 if (e.NewValue != null)
                 {
+                    element.Checked -= CheckedEvent;
                     element.Checked += CheckedEvent;
                 }
                 else
@@ -90,6 +91,7 @@ namespace JALLATIX.CU.CheckPoint.UI
 
                 if (e.NewValue != null)
                 {
+                    element.Unchecked -= UnCheckedEvent;
                     element.Unchecked += UnCheckedEvent;
                 }
                 else
@@ -112,6 +114,7 @@ namespace JALLATIX.CU.CheckPoint.UI
 
                 if (e.NewValue != null)
                 {
+                    element.Click -= ClickEvent;
                     element.Click += ClickEvent;
                 }
                 else
@@ -216,10 +219,10 @@ namespace JALLATIX.CU.CheckPoint.UI
             TableView element = obj as TableView;
             if (element != null)
             {
-                // Non-null subscribes and null unsubscribes; rebinding to another command adds the
-                // handler again.
+                // Non-null subscribes and null unsubscribes; rebinding to another command removes
+                // the handler first, so it is never added twice.
+                element.RowDoubleClick -= RowDoubleClickEvent;
                 if (e.NewValue != null) element.RowDoubleClick += RowDoubleClickEvent;
-                else element.RowDoubleClick -= RowDoubleClickEvent;
             }
         }
         #endregion

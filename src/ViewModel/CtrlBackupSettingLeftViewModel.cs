@@ -299,6 +299,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             catch (Exception ex)
             {
                 LogService.Error(ex);
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => MessageBoxDialog.ShowMessage(ex.Message, "Hint".FindResource(), true)));
             }         
         }
     }

@@ -158,10 +158,11 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                     }
                 }
             }
-            catch (IVSException)
+            catch (IVSException ex)
             {
-                // An IVSException here leaves the pane showing the previous camera.
-                return;
+                // The channel could not be read: the error is shown, and the selected camera's
+                // setting is still loaded, so nothing is saved to the previous camera.
+                MessageBoxDialog.ShowIVSException(ex);
             }
 
             allowCheck = false;
@@ -258,8 +259,9 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             }
             catch (Exception ex)
             {
-                // Other errors are only logged; the form stays marked as changed so the user can
+                // Other errors are shown as well; the form stays marked as changed so the user can
                 // retry.
+                MessageBoxDialog.ShowMessage(ex.Message, ResourcesService.FindLanguageResource("Hint"), true);
                 LogService.Error(ex);
             }
         }

@@ -26,6 +26,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
     using System.Collections.ObjectModel;
     using System.IO;
     using System.Linq;
+    using System.Security;
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
@@ -854,8 +855,8 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
         private void SetDomainCode(QueryCondition queryCondition)
         {
             // SelectedDomain is set in the constructor only if the domain list is non-empty. With
-            // no domains, this line dereferences null.
-            if (!string.IsNullOrEmpty(SelectedDomain.DomainCode))
+            // no domains, no domain code is sent.
+            if (SelectedDomain != null && !string.IsNullOrEmpty(SelectedDomain.DomainCode))
             {
                 queryCondition.QueryFieldList.Add(GetField(Field[14], SelectedDomain.DomainCode));
             }
@@ -1249,8 +1250,8 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             var vehicleList = (from a in VehicleInfoList where a.IsChecked select a.VehicleInfo).ToList();
             if (!CreateFile(picFilePath))
             {
-                LogService.Error("[PassVehicleViewModel:ExportByCheckBox]picFilePath created fail!.");
-                return;
+                // Thrown, so the caller ends the export as failed.
+                throw new IOException("[PassVehicleViewModel:ExportByCheckBox]picFilePath created fail!.");
             }
             // The CSV is built under a .temp name and renamed only when complete, so a .csv file
             // is only ever present in full.
@@ -1278,17 +1279,18 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                 try
                 {
                     string nvrCode = vehicleInfo.NvrCode;
-                    // Each picture is saved as <NvrCode>_<FileID>.jpg inside the export folder.
+                    // Each picture is saved as <NvrCode>_<FileID>.jpg inside the export folder; the
+                    // path is escaped for the request's XML.
                     string imgPath = picFilePath + string.Format("\\{0}_{1}.jpg", nvrCode, fileId);
-                    string conditionXml = string.Format("<Content><DomainCode>{0}</DomainCode><NvrCode>{1}</NvrCode><ImgPath>{2}</ImgPath><FileID>{3}</FileID><SnapTime>{4}</SnapTime></Content>", domainCode, vehicleInfo.NvrCode, imgPath, fileId, vehicleInfo.SnapTime);
+                    string conditionXml = string.Format("<Content><DomainCode>{0}</DomainCode><NvrCode>{1}</NvrCode><ImgPath>{2}</ImgPath><FileID>{3}</FileID><SnapTime>{4}</SnapTime></Content>", domainCode, vehicleInfo.NvrCode, SecurityElement.Escape(imgPath), fileId, vehicleInfo.SnapTime);
                     passVehicleBusiness.GetVehiclePicture(conditionXml);
 
                     imgPath = picFilePath + string.Format("\\{0}_{1}.jpg", nvrCode, vehicleInfo.PictureIDList.FeaturePicID);
-                    conditionXml = string.Format("<Content><DomainCode>{0}</DomainCode><NvrCode>{1}</NvrCode><ImgPath>{2}</ImgPath><FileID>{3}</FileID><SnapTime>{4}</SnapTime></Content>", domainCode, vehicleInfo.NvrCode, imgPath, vehicleInfo.PictureIDList.FeaturePicID, vehicleInfo.SnapTime);
+                    conditionXml = string.Format("<Content><DomainCode>{0}</DomainCode><NvrCode>{1}</NvrCode><ImgPath>{2}</ImgPath><FileID>{3}</FileID><SnapTime>{4}</SnapTime></Content>", domainCode, vehicleInfo.NvrCode, SecurityElement.Escape(imgPath), vehicleInfo.PictureIDList.FeaturePicID, vehicleInfo.SnapTime);
                     passVehicleBusiness.GetVehiclePicture(conditionXml);
 
                     imgPath = picFilePath + string.Format("\\{0}_{1}.jpg", nvrCode, vehicleInfo.PictureIDList.PlatePicID);
-                    conditionXml = string.Format("<Content><DomainCode>{0}</DomainCode><NvrCode>{1}</NvrCode><ImgPath>{2}</ImgPath><FileID>{3}</FileID><SnapTime>{4}</SnapTime></Content>", domainCode, vehicleInfo.NvrCode, imgPath, vehicleInfo.PictureIDList.PlatePicID, vehicleInfo.SnapTime);
+                    conditionXml = string.Format("<Content><DomainCode>{0}</DomainCode><NvrCode>{1}</NvrCode><ImgPath>{2}</ImgPath><FileID>{3}</FileID><SnapTime>{4}</SnapTime></Content>", domainCode, vehicleInfo.NvrCode, SecurityElement.Escape(imgPath), vehicleInfo.PictureIDList.PlatePicID, vehicleInfo.SnapTime);
                     passVehicleBusiness.GetVehiclePicture(conditionXml);
                 }
                 catch (IVSException ex)
@@ -1457,7 +1459,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                     resultEntity = ExportPassVehicleList(pageInfo, picFilePath);
                     if (resultEntity == null)
                     {
-                        break;
+                        return;
                     }
                     vehicleList = resultEntity.VehicleInfoList;
                     if (vehicleList == null || vehicleList.Count == 0)
@@ -1467,13 +1469,15 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                     File.AppendAllLines(tempExcelFilePath, vehicleList.Select(App.GetPerPassVehicle), Encoding.UTF8);
                 }
                 // Only the finished part is renamed from .temp to .csv, so a .temp file left in
-                // the folder means that part was never completed. A null or empty page ends the
-                // loop early, but the rows already written are still renamed.
+                // the folder means that part was never completed: a failed (null) page returns
+                // above and leaves it. An empty page ends the loop early, and the rows already
+                // written are still renamed.
                 File.Move(tempExcelFilePath, excelPath);
             }
             catch (Exception ex)
             {
                 LogService.Error(ex);
+                MessageBoxDialog.ShowMessage(ex.Message, "Hint".FindResource(), true, null);
             }
         }
 

@@ -590,10 +590,12 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                         task.Start();
                     }
                 }
-                catch (IVSException)       //调用服务器接口产生异常
+                catch (IVSException ex)       //调用服务器接口产生异常
                 {
-                    OnServerSearchTaskComplete();//查询后会更改查询状态
-                    return;
+                    // The error is shown, and the records found by the earlier queries are still
+                    // loaded below.
+                    Application.Current.Dispatcher.Invoke(() => PopMsgUtils.ShowPopExceptionMsg(ex));
+                    break;
                 }
 
                 foreach (RecordDataInfoEntity info in result)
@@ -651,9 +653,9 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             }
             int firstPanel = -1;    //用于激活第一个成功加载的轨道
  
-            var _success = new Dictionary<RecordGroupByEntity, ObservableCollection<RecordInfo>>();//记录添加成功的录像，用于计数等操作
-            var _fault = new Dictionary<RecordGroupByEntity, ObservableCollection<RecordInfo>>();  //记录添加失败的录像，用于计数等操作
-            var successWnd = new List<int>();                                               //记录添加成功的轨道通道号    
+            var _success = new ConcurrentDictionary<RecordGroupByEntity, ObservableCollection<RecordInfo>>();//记录添加成功的录像，用于计数等操作
+            var _fault = new ConcurrentDictionary<RecordGroupByEntity, ObservableCollection<RecordInfo>>();  //记录添加失败的录像，用于计数等操作
+            var successWnd = new ConcurrentBag<int>();                                            //记录添加成功的轨道通道号    
             
             //是否停止在线播放
             bool needRefreshSync = false;                                            //查询的录像在上一次同时回放进行过回放
@@ -833,12 +835,12 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                         // RecordPanels.
                         if (result != -1)
                         {
-                            _success.Add(one.Key, one.Value);
+                            _success.TryAdd(one.Key, one.Value);
                             successWnd.Add(result);
                         }
                         else
                         {
-                            _fault.Add(one.Key, one.Value);
+                            _fault.TryAdd(one.Key, one.Value);
                         }
                     }
                     catch (Exception e)
@@ -851,8 +853,8 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             var task1 = new List<Task>();
 
             // Ten workers drain one shared queue, so each group is added to a panel exactly once.
-            // _success, _fault and successWnd are plain collections written from these workers.
-            // Task.WaitAll must finish before they are read.
+            // _success, _fault and successWnd are concurrent collections, since these workers
+            // write them at the same time. Task.WaitAll must finish before they are read.
             for (int i1 = 0; i1 < 10; i1++)
             {
                 task1.Add(new Task(act));

@@ -218,9 +218,9 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
 				var str =
 					String.Format(
 						"<Content><DomainCode>{0}</DomainCode><NvrCode>{1}</NvrCode><ImgPath>{2}</ImgPath><FileID>{3}</FileID><SnapTime>{4}</SnapTime></Content>",
-						domainCode, nvrCode, VehiclePicFilePath, scenePicId, vehicleInfo.SnapTime);
-				// The request carries the local target path as ImgPath; the values are inserted as
-				// they are, with no XML escaping.
+						domainCode, nvrCode, System.Security.SecurityElement.Escape(VehiclePicFilePath), scenePicId, vehicleInfo.SnapTime);
+				// The request carries the local target path as ImgPath, escaped for the XML; the
+				// other values are inserted as they are.
 				passVehicleBusiness.GetVehiclePicture(str);
 			}
 			catch (IVSException ex)
