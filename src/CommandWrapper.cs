@@ -26,16 +26,16 @@ namespace JALLATIX.CU.CheckPoint
             {
                 // Reuses an open check point view so repeated runs show one tab; a new view is
                 // built only when none exists or its control is gone.
-                var playbackViewContent = DesktopHelper.Desktop.ViewContentCollection.FirstOrDefault(p => p is CheckPointViewContent);
+                var checkPointViewContent = DesktopHelper.Desktop.ViewContentCollection.FirstOrDefault(p => p is CheckPointViewContent);
 
                 //如果当前面板集不存在卡口界面，则添加
-                if (playbackViewContent == null || playbackViewContent.Control == null)
+                if (checkPointViewContent == null || checkPointViewContent.Control == null)
                 {
-                    playbackViewContent = new CheckPointViewContent();
+                    checkPointViewContent = new CheckPointViewContent();
                 }
                 // ShowView gets either the existing view or the new one; any failure is logged and
                 // not rethrown.
-                DesktopHelper.Desktop.ShowView(playbackViewContent);
+                DesktopHelper.Desktop.ShowView(checkPointViewContent);
             }
             catch (Exception ex)
             {

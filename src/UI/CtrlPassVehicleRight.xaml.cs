@@ -32,7 +32,7 @@ namespace JALLATIX.CU.CheckPoint.UI
         /// Paging is driven by the pager control; the grid is passed so the view model can update
         /// the shown rows.
         /// </summary>
-        private void paperControl_PageChanged(object sender, RoutedPropertyChangedEventArgs<uint> e)
+        private void pagerControl_PageChanged(object sender, RoutedPropertyChangedEventArgs<uint> e)
         {
             PassVehicleViewModel pvvm = this.DataContext as PassVehicleViewModel;
             if (pvvm != null)

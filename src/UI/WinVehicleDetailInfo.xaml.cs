@@ -28,7 +28,7 @@ namespace JALLATIX.CU.CheckPoint.UI
             ViewModel.CloseVehicleInfoWin += CloseVehicleInfoWin;
             // CleanUp also runs here, so it runs twice on button or view model close: once before
             // Close and again in Closed.
-            Closed += WinAlarmHistoryDetailInfo_Closed;
+            Closed += WinVehicleDetailInfo_Closed;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace JALLATIX.CU.CheckPoint.UI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void WinAlarmHistoryDetailInfo_Closed(object sender, System.EventArgs e)
+        void WinVehicleDetailInfo_Closed(object sender, System.EventArgs e)
         {
             ViewModel.CleanUp();
         }

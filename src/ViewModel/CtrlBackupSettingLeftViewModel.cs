@@ -230,7 +230,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             {
                 // The call overwrites this through ref. The starting 1 is only used if the call
                 // leaves it unchanged.
-                int tempSum = 1;
+                int totalSum = 1;
                 List<ResultDetailEntity> resultDetailList = new List<ResultDetailEntity>();
                 int successSum = 0;
                 int failedSum = 0;
@@ -242,7 +242,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                     MetadataTTL = backupInfo.MetadataTTL,
                     GroupIDs = ViewModel.SelectedGroupIDList == null ? new List<string>() : ViewModel.SelectedGroupIDList.ToList(),
                     CameraCodes = ViewModel.SelectedCameras == null ? new List<string>() : ViewModel.SelectedCameras.Select(p => p.CameraCode).ToList(),
-                }, ref tempSum);
+                }, ref totalSum);
   
                 //处理返回的对象
                 Dictionary<string, ResultInfoEntity> resDic = new Dictionary<string, ResultInfoEntity>();
@@ -264,12 +264,12 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                     BatchResultDetailViewModel viewModel = new BatchResultDetailViewModel();
                     WinBatchResultDetail win = new WinBatchResultDetail("MetadataCopyStatusWinTitle".FindResource(), ref viewModel);
                     win.Show();
-                    viewModel.SetBatchResultTotalNum(tempSum);
-                    viewModel.SetFinishedNum(tempSum);
+                    viewModel.SetBatchResultTotalNum(totalSum);
+                    viewModel.SetFinishedNum(totalSum);
                     failedSum = resDic.Count;
                     // Successes are the total minus the failures, e.g. 10 cameras with 3 failures
                     // shows 7 succeeded and 3 failed.
-                    successSum = tempSum - failedSum;
+                    successSum = totalSum - failedSum;
                     viewModel.SetBatchResultStatistics(successSum, failedSum);
                     foreach (var r in resDic)
                     {

@@ -269,10 +269,10 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
         /// <summary>
         /// 能否编辑右侧
         /// </summary>
-        /// <param name="obj"></param>
-        private void SetBackupInfoRightIsEnabled(bool obj)
+        /// <param name="isEnabled"></param>
+        private void SetBackupInfoRightIsEnabled(bool isEnabled)
         {
-            InfoGridIsEnabled = obj;
+            InfoGridIsEnabled = isEnabled;
         }
         #endregion
 

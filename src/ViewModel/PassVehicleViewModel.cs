@@ -946,13 +946,13 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                 this.CurrentCondition = this.GetCondition();
                 // The first search always asks for rows 1..PAGESIZE. The final callback sets the
                 // page number to 1, or to 0 when nothing was found.
-                var temp = SetPageInfo(PAGESIZE);
+                var pageInfo = SetPageInfo(PAGESIZE);
                 this.VehicleInfoList.Clear();
                 this.IsCheckAll = false;
                 LoadingUtils.ShowLoadingAdornerAuto(obj as FrameworkElement,
                     () =>
                     {
-                        this.SearchPassVehicle(temp, obj as FrameworkElement, true);
+                        this.SearchPassVehicle(pageInfo, obj as FrameworkElement, true);
                         return true;
                     },
                     () => this.CurrentPageNo = (uint)(!this.VehicleInfoList.Any() ? 0 : 1));
@@ -1673,24 +1673,24 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                 return null;
             }
             var dic = new Dictionary<RecordGroupByEntity, ObservableCollection<RecordInfo>>();
-            foreach (RecordInfo temp in list)
+            foreach (RecordInfo record in list)
             {
                 RecordGroupByEntity key = new RecordGroupByEntity();
-                key.CameraCode = temp.CameraCode;
-                key.CameraName = temp.CameraName;
-                key.IsShadowDev = temp.IsShadowDev;
-                key.NvrCode = temp.NvrCode;
-                key.StorageType = temp.StorageType;
+                key.CameraCode = record.CameraCode;
+                key.CameraName = record.CameraName;
+                key.IsShadowDev = record.IsShadowDev;
+                key.NvrCode = record.NvrCode;
+                key.StorageType = record.StorageType;
                 key.IsSupportWaterMark = false;
                 // This lookup relies on RecordGroupByEntity equality, which is not part of this
                 // class. If it only compares references, every record gets its own group.
                 if (dic.ContainsKey(key))
                 {
-                    dic[key].Add(temp);
+                    dic[key].Add(record);
                 }
                 else
                 {
-                    dic.Add(key, new ObservableCollection<RecordInfo> { temp });
+                    dic.Add(key, new ObservableCollection<RecordInfo> { record });
                 }
 
                 // IsPassVehicle is set only after the key has been inserted, so it is not part of
