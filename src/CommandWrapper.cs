@@ -14,8 +14,7 @@ namespace JALLATIX.CU.CheckPoint
         public ViewContentBase BuildViewContent()
         {
 
-            var viewContent = new CheckPointViewContent();
-            return viewContent;
+            return new CheckPointViewContent();
         }
 
 

@@ -231,12 +231,10 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                 // The call overwrites this through ref. The starting 1 is only used if the call
                 // leaves it unchanged.
                 int totalSum = 1;
-                List<ResultDetailEntity> resultDetailList = new List<ResultDetailEntity>();
                 int successSum = 0;
                 int failedSum = 0;
                 //保存
-                List<ResultInfoEntity> result = null;
-                result = MetadataBusiness.BatchSaveBackupInfo(new BatchMetadataInfoEntity
+                List<ResultInfoEntity> result = MetadataBusiness.BatchSaveBackupInfo(new BatchMetadataInfoEntity
                 {
                     IsSaveImage = backupInfo.IsSaveImage,
                     MetadataTTL = backupInfo.MetadataTTL,

@@ -924,7 +924,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                     }
                 }
             }
-            catch (Exception error)
+            catch (Exception)
             {
                 MessageBoxDialog.ShowMessage("VehicleSpeedInvaild".FindResource(), "Hint".FindResource(), false, null);
                 return;
@@ -1014,7 +1014,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             {
                 LogService.Error(ex);
             }
-            return null; ;
+            return null;
         }
 
         private void SearchPassVehicleCallback(VehicleInfoResultEntity result)
@@ -1064,8 +1064,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             PageInfo pageInfo = new PageInfo();
             pageInfo.FromIndex = 1;
             pageInfo.ToIndex = toIndex;
-            var condition = this.CurrentCondition;
-            pageInfo.QueryCondition = condition;
+            pageInfo.QueryCondition = this.CurrentCondition;
             return pageInfo;
         }
 
@@ -1115,14 +1114,12 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
 
         private QueryField GetField(string fieldName, string value, QueryType queryType = QueryType.Equal)
         {
-            var field = new QueryField
+            return new QueryField
             {
                 Field = fieldName,
                 QueryType = queryType,
                 Value = value
             };
-
-            return field;
         }
 
         public void Dispose()

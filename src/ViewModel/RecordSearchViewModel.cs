@@ -550,15 +550,14 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
 
         private void ServerSearchTaskProcess(RecordCameraEntity camera)
         {
-            var tempCamera = camera;
-            LogService.Debug("Record Search Vehicle Info: CameraCode is " + tempCamera .CameraCode);
+            LogService.Debug("Record Search Vehicle Info: CameraCode is " + camera.CameraCode);
             var serverRecordList = new ObservableCollection<RecordDataInfoEntity>();
             List<PageInfo> entitys = GetServerRecordQueryEntity();
             LogService.Info("entity num is " + entitys.Count);
             foreach (var entity in entitys)
             {
                 // CameraCode is inserted first in the field list, ahead of the shared fields.
-                entity.QueryCondition.QueryFieldList.Insert(0, new QueryField { Field = "CameraCode", QueryType = QueryType.Equal, Value = tempCamera .CameraCode });
+                entity.QueryCondition.QueryFieldList.Insert(0, new QueryField { Field = "CameraCode", QueryType = QueryType.Equal, Value = camera.CameraCode });
                 var result = new List<RecordDataInfoEntity>();
 
                 //获取服务器录像信息
@@ -572,15 +571,14 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                     if (TimeLine.LineType == TimeLineType.Replay)
                     {
                         //预获取
-                        var info = entity;
                         var task = new Task(() =>
                         {
-                            info.FromIndex = 1;
-                            info.PageSize = 5000; //若第一次查询没有取完，继续获取。
-                            info.ToIndex = 5000;
+                            entity.FromIndex = 1;
+                            entity.PageSize = 5000; //若第一次查询没有取完，继续获取。
+                            entity.ToIndex = 5000;
                             try
                             {
-                                TimeLine.Player.GetServerRecordList(info);
+                                TimeLine.Player.GetServerRecordList(entity);
                             }
                             catch (Exception ex)
                             {
@@ -601,7 +599,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                 foreach (RecordDataInfoEntity info in result)
                 {
                     LogService.Info("========start:" + info.StartTime + " end:" + info.EndTime + " recordType:" + info.RecordType + "========");
-                    info.CameraInfo = tempCamera ;
+                    info.CameraInfo = camera;
                     TimeLine.ConfirmRecordType(info);
                     // ExcludeRepeatRecord decides whether a record duplicates one already kept.
                     // Only records it accepts are added.
@@ -669,21 +667,20 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
             foreach (var one in RecordGroups)
             {
                     //检查重复的通道轨道，然后停止等待加载
-                    foreach (var two in TimeLine.RecordPanels)
+                    foreach (var panel in TimeLine.RecordPanels)
                     {
-                        var p = two;
-                        if (p.IsInitCameraCode && p.CameraCode == one.Key.CameraCode && p.StorageType == one.Key.StorageType)
+                        if (panel.IsInitCameraCode && panel.CameraCode == one.Key.CameraCode && panel.StorageType == one.Key.StorageType)
                         {
-                            if (p.IsInSyncList)                    //同时
+                            if (panel.IsInSyncList)                    //同时
                             {
-                                if(p.PlayInfo.Status != ReplayStatusType.Stop) needRefreshSyncList.Add(p);
+                                if(panel.PlayInfo.Status != ReplayStatusType.Stop) needRefreshSyncList.Add(panel);
                                 needRefreshSync = true;
                             }
                             else   //异时
                             {
-                                if (p.PlayInfo.Status != ReplayStatusType.Stop)
+                                if (panel.PlayInfo.Status != ReplayStatusType.Stop)
                                 {
-                                    needStopAsyncPanel.Add(p);
+                                    needStopAsyncPanel.Add(panel);
                                     needRefreshAsync = true;
                                 }
                             }
@@ -850,18 +847,18 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
                 }
             };
 
-            var task1 = new List<Task>();
+            var tasks = new List<Task>();
 
             // Ten workers drain one shared queue, so each group is added to a panel exactly once.
             // _success, _fault and successWnd are concurrent collections, since these workers
             // write them at the same time. Task.WaitAll must finish before they are read.
-            for (int i1 = 0; i1 < 10; i1++)
+            for (int i = 0; i < 10; i++)
             {
-                task1.Add(new Task(act));
+                tasks.Add(new Task(act));
             }
 
-            task1.ForEach(p => p.Start());
-            Task.WaitAll(task1.ToArray());
+            tasks.ForEach(p => p.Start());
+            Task.WaitAll(tasks.ToArray());
 
             if (successWnd.Count > 0)
             {

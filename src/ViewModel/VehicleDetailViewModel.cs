@@ -241,8 +241,7 @@ namespace JALLATIX.CU.CheckPoint.ViewModel
 		/// <returns></returns>
 		bool ValidatePath()
 		{
-			var flage = CreatePath(VehicleDownLoadPath);
-			if(!flage)
+			if (!CreatePath(VehicleDownLoadPath))
 			{
 				LogService.Error("[VehicleDetailViewModel:ValidatePath]VehicleDownLoadPath created fail!.");
 				return false;
